@@ -103,6 +103,7 @@ public class PromptUI : MonoBehaviour
             yield return null;
             time += Time.deltaTime;
         }
+        ui.GetComponent<CanvasGroup>().alpha = 1f;
     }
 
     public IEnumerator FadeOutUI(Image ui)
