@@ -137,7 +137,7 @@ public class EnemyAIWithSight : MonoBehaviour
 
                     // Started once, since the state is now LostSight. The enemy stops after 5 s,
                     // looks around for 5 more, then patrols.
-                    StartCoroutine(Memory());
+                    lookAroundRoutine = StartCoroutine(Memory());
                 }
                 break;
 
