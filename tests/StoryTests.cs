@@ -1,4 +1,6 @@
 using TMPro;
+using UnityEngine.Playables;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine;
 using UnityEngine.PlayerLoop;
 using Xunit;
@@ -98,5 +100,79 @@ public class StoryTests : SceneTest
         Assert.Equal("second", dialog.dialogText.text);
         dialog.OnClickNext();
         Assert.Equal("second", dialog.dialogText.text);
+    }
+
+    [Fact]
+    public void S2_ResetGlidesTheStonesBackAndZeroesTheCounts()
+    {
+        StoneClick[] stones = Puzzle();
+        puzzle.correctSmallStoneState = 1;
+        stones[0].SendMessage("OnMouseDown");
+        Host.Run(1.1f);
+        stones[1].transform.localRotation = Quaternion.Euler(0f, 80f, 0f);
+        puzzle.ResetStoneRotations();
+        Host.Run(1f);
+        Assert.InRange(Quaternion.Angle(Quaternion.identity, stones[1].transform.localRotation), 30f, 50f);
+        Host.Run(1.1f);
+        Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, stones[1].transform.localRotation), 1);
+        stones[2].SendMessage("OnMouseDown");
+        Host.Run(1.1f);
+        Assert.True(puzzle.puzzleSolved);
+    }
+
+    [Fact]
+    public void S3_DustPlaysAgainAfterTheDelay()
+    {
+        StoneClick stone = Puzzle()[0];
+        ParticleSystem[] dust = stone.GetComponentsInChildren<ParticleSystem>();
+        stone.PlayDustWithDelay();
+        Host.Run(0.2f);
+        Assert.All(dust, ps => Assert.False(ps.isPlaying));
+        Host.Run(0.12f);
+        Assert.All(dust, ps => Assert.True(ps.isPlaying));
+    }
+
+    [Fact]
+    public void S4_DeadlyStonePlaysCutscenesForTheEnemyHitAndThePlayersPress()
+    {
+        var stone = Box("Stone", Vector3.zero, new Vector3(4f, 4f, 4f), true).AddComponent<DeadlyStone>();
+        stone.playerDirector = Make<PlayableDirector>("PlayerTimeline");
+        stone.cutsceneTrigger = Make<CutsceneTrigger>("Cutscenes");
+        PlayableDirector first = stone.cutsceneTrigger.firstCutscene = Make<PlayableDirector>("FirstCutscene");
+        first.duration = stone.playerDirector.duration = 10;
+        stone.SendMessage("endOfFall");
+        Box("Enemy", Vector3.zero, Vector3.one, tag: "Enemy").AddComponent<Rigidbody>().isKinematic = true;
+        Host.PressKey(KeyCode.E);
+        Host.Frame();
+        Assert.Equal(PlayState.Paused, first.state);
+        Assert.Equal(PlayState.Paused, stone.playerDirector.state);
+        stone.SendMessage("endOfFall");
+        Assert.Equal(PlayState.Playing, first.state);
+
+        Box("Player", Vector3.zero, Vector3.one, tag: "Player").AddComponent<Rigidbody>().isKinematic = true;
+        Host.Frame();
+        Host.PressKey(KeyCode.E);
+        Host.Frame();
+        Assert.Equal(PlayState.Playing, stone.playerDirector.state);
+    }
+
+    [Fact]
+    public void S6_GlitchDrivesTheEffectsThenClearsThem()
+    {
+        var profile = new PostProcessProfile();
+        var chroma = new ChromaticAberration();
+        var lens = new LensDistortion();
+        var grading = new ColorGrading();
+        profile.settings.AddRange(new PostProcessEffectSettings[] { chroma, lens, grading });
+        var glitch = Make<GlitchEffect>("Glitch");
+        glitch.glitchVolume = Make<PostProcessVolume>("Volume");
+        glitch.glitchVolume.profile = profile;
+        Host.Run(0.1f);
+        glitch.TriggerGlitch();
+        Host.Run(0.2f);
+        float t = Mathf.PingPong(Time.time * 2f, 1f);
+        Assert.Equal((t, -20f + 40f * t, -20f + 40f * t), (chroma.intensity.value, lens.intensity.value, grading.tint.value));
+        Host.Run(0.4f);
+        Assert.Equal((0f, 0f, 0f), (chroma.intensity.value, lens.intensity.value, grading.tint.value));
     }
 }
