@@ -19,9 +19,10 @@ namespace UnityEngine.AI
         public bool isOnNavMesh => enabled;
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, destination) : 0f;
 
+        // The flat floor's nearest point: the agent keeps its height.
         public bool SetDestination(Vector3 target)
         {
-            destination = target;
+            destination = new Vector3(target.x, transform.position.y, target.z);
             hasPath = true;
             return true;
         }
