@@ -112,8 +112,6 @@ namespace UnityEngine
             N.Vector3 o = N.Vector3.Transform(new N.Vector3(v.x, v.y, v.z), rotation.q);
             return new Vector3(o.X, o.Y, o.Z);
         }
-
-        public override string ToString() => q.ToString();
     }
 
     public static class Mathf

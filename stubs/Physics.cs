@@ -32,7 +32,7 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Impulse = 1 }
 
     [Flags]
-    public enum RigidbodyConstraints { None = 0, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+    public enum RigidbodyConstraints { None = 0, FreezeRotation = 112, FreezeAll = 126 }
 
     public class Rigidbody : Component
     {
