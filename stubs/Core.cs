@@ -156,7 +156,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
@@ -231,6 +230,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
+        // Set by the host only; the local pose is kept, and the host sets it after.
         public Transform parent
         {
             get => parentTransform;
@@ -240,16 +240,6 @@ namespace UnityEngine
                 parentTransform = value;
                 value?.children.Add(this);
             }
-        }
-
-        // Keeps the world pose, as Unity's SetParent does by default.
-        public void SetParent(Transform p)
-        {
-            Vector3 pos = position;
-            Quaternion rot = rotation;
-            parent = p;
-            position = pos;
-            rotation = rot;
         }
 
         public Transform root => parent == null ? this : parent.root;

@@ -16,7 +16,7 @@ public class StoryTests : SceneTest
         var stone = Make<StoneClick>(name);
         stone.gameObject.AddComponent<AudioSource>();
         foreach (string dust in new[] { "DustBurstFast", "DustCloudSlow" })
-            new GameObject(dust, typeof(ParticleSystem)).transform.SetParent(stone.transform);
+            new GameObject(dust, typeof(ParticleSystem)).transform.parent = stone.transform;
         stone.type = type;
         stone.Spak = Make<Animator>("Lever");
         stone.player = playerModel;
