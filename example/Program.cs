@@ -143,12 +143,13 @@ static class Program
     static void Main()
     {
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Menu") BuildMenu(); else BuildLevel(); };
-        Application.quitting += () => { Console.WriteLine("quit"); Environment.Exit(0); };
+        bool quitting = false;
+        Application.quitting += () => quitting = true;
         SceneManager.LoadScene("Menu");
         Host.Frame();
         Console.WriteLine(Status());
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while (!quitting && (line = Console.ReadLine()) != null)
         {
             string[] word = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string command = word.Length > 0 ? word[0] : "";
