@@ -139,6 +139,8 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             List<Collider> colliders = Colliders();
+            // Static colliders have no body, so nothing in this step moves them.
+            var floors = colliders.Where(c => !c.isTrigger && Body(c) == null).Select(c => c.Bounds()).ToList();
             foreach (Rigidbody rb in Object.Find<Rigidbody>())
             {
                 if (rb.isKinematic || rb.constraints == RigidbodyConstraints.FreezeAll) continue;
@@ -149,9 +151,8 @@ namespace UnityEngine
                 if (own != null && move.y < 0f)
                 {
                     var (lo, hi) = own.Bounds();
-                    foreach (Collider c in colliders.Where(c => !c.isTrigger && c != own && Body(c) == null))
+                    foreach (var (clo, chi) in floors)
                     {
-                        var (clo, chi) = c.Bounds();
                         bool across = lo.x + move.x < chi.x && hi.x + move.x > clo.x && lo.z + move.z < chi.z && hi.z + move.z > clo.z;
                         if (across && lo.y >= chi.y - 1e-4f && lo.y + move.y < chi.y)
                         {
@@ -165,13 +166,14 @@ namespace UnityEngine
             }
 
             var now = new HashSet<(Collider, Collider)>();
-            for (int i = 0; i < colliders.Count; i++)
-                for (int j = i + 1; j < colliders.Count; j++)
+            var boxes = colliders.Select(c => (collider: c, bounds: c.Bounds(), moving: Body(c) != null)).ToList();
+            for (int i = 0; i < boxes.Count; i++)
+                for (int j = i + 1; j < boxes.Count; j++)
                 {
-                    Collider a = colliders[i], b = colliders[j];
-                    if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && (Body(a) != null || Body(b) != null)
-                        && Overlap(a.Bounds(), b.Bounds()))
-                        now.Add((a, b));
+                    var (a, b) = (boxes[i], boxes[j]);
+                    if ((a.collider.isTrigger || b.collider.isTrigger) && a.collider.gameObject != b.collider.gameObject
+                        && (a.moving || b.moving) && Overlap(a.bounds, b.bounds))
+                        now.Add((a.collider, b.collider));
                 }
             foreach (var (a, b) in now) Touch(a, b, touching.Contains((a, b)) ? "OnTriggerStay" : "OnTriggerEnter");
             foreach (var (a, b) in touching.Where(p => !now.Contains(p)).ToList()) Touch(a, b, "OnTriggerExit");
