@@ -176,7 +176,9 @@ namespace UnityEngine
                         now.Add((a.collider, b.collider));
                 }
             foreach (var (a, b) in now) Touch(a, b, touching.Contains((a, b)) ? "OnTriggerStay" : "OnTriggerEnter");
-            foreach (var (a, b) in touching.Where(p => !now.Contains(p)).ToList()) Touch(a, b, "OnTriggerExit");
+            // A pair whose collider left the simulation (inactive, disabled, destroyed) drops out with no exit.
+            foreach (var (a, b) in touching.Where(p => !now.Contains(p) && colliders.Contains(p.Item1) && colliders.Contains(p.Item2)).ToList())
+                Touch(a, b, "OnTriggerExit");
             touching = now;
         }
 

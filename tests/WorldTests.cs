@@ -83,6 +83,10 @@ public class WorldTests : SceneTest
         Host.Frame();
         zone.SetActive(false);
         Assert.False(SafeZone.playerIsSafe);
+        Box("Safe", new Vector3(-10f, 1f, 0f), new Vector3(4f, 4f, 4f), true).AddComponent<SafeZone>();
+        player.transform.position = new Vector3(-10f, 0f, 0f);
+        Host.Frame();
+        Assert.True(SafeZone.playerIsSafe);
     }
 
     [Fact]
