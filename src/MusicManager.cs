@@ -67,11 +67,12 @@ public class MusicManager : MonoBehaviour
     void Update()
     {
         // Runs every frame while safe; SetMusic returns early once already in SafeZone, so the
-        // fade does not restart.
+        // fade does not restart. Once safety ends, the active states choose the music again.
         if(SafeZone.playerIsSafe)
         {
         SetMusic(MusicState.SafeZone);
         }
+        else if (currentState == MusicState.SafeZone) EvaluateMusicState();
     }
 
     public void AddState(MusicState state)
@@ -104,7 +105,8 @@ public class MusicManager : MonoBehaviour
 
     private void SetMusic(MusicState newState)
     {
-        if (currentState == newState) return;
+        // The first call always starts a clip, even for the Patrol that currentState starts as.
+        if (currentState == newState && fadeCoroutine != null) return;
 
         currentState = newState;
 

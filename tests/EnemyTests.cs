@@ -170,12 +170,15 @@ public class EnemyTests : SceneTest
         music.safeZoneClip = new AudioClip("safe");
         Assert.True(Make<MusicManager>("Music") == null);
         var source = music.GetComponent<AudioSource>();
-        GameObject player = Target(15f, 0f);
+        GameObject player = Target(100f, 0f);
         Enemy(0f, 0f, player);
         Host.Frame();
+        Assert.Equal((music.patrolClip, true), (source.clip, source.isPlaying));
+        player.transform.position = new Vector3(19f, 0f, 0f);
+        Host.Frame();
         Assert.Equal(MusicManager.MusicState.Chase, music.currentState);
-        Assert.Equal((music.chaseClip, true), (source.clip, source.isPlaying));
-        Host.Run(1.1f);
+        Host.Run(2.1f);
+        Assert.Equal((music.chaseClip, true, 1f), (source.clip, source.isPlaying, source.volume));
         player.transform.position = new Vector3(100f, 0f, 0f);
         Host.Run(0.5f);
         Assert.Equal(MusicManager.MusicState.Patrol, music.currentState);
@@ -188,9 +191,13 @@ public class EnemyTests : SceneTest
         Assert.Equal(MusicManager.MusicState.Chase, music.currentState);
         music.RemoveState(MusicManager.MusicState.Chase);
         Assert.Equal(MusicManager.MusicState.Spejar, music.currentState);
+        music.RemoveState(MusicManager.MusicState.Spejar);
         SafeZone.playerIsSafe = true;
         Host.Run(2.1f);
         Assert.Equal((MusicManager.MusicState.SafeZone, music.safeZoneClip, 1f), (music.currentState, source.clip, source.volume));
+        SafeZone.playerIsSafe = false;
+        Host.Run(2.1f);
+        Assert.Equal((MusicManager.MusicState.Patrol, music.patrolClip), (music.currentState, source.clip));
 
         SceneManager.LoadScene("Level");
         Host.Frame();
