@@ -225,6 +225,7 @@ public class EnemyAIWithSight : MonoBehaviour
     {
         agent.ResetPath();
         agent.isStopped = false;
+        agent.speed = patrolSpeed;
         SwitchState(State.Patrolling);
     }
 
@@ -236,6 +237,7 @@ public class EnemyAIWithSight : MonoBehaviour
         animator.SetBool("poke", false);
         waitingAtTree = false;
         agent.isStopped = false;
+        agent.speed = patrolSpeed;
         SwitchState(State.Patrolling);
     }
 

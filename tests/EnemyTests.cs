@@ -124,12 +124,12 @@ public class EnemyTests : SceneTest
         Assert.True(animator.GetBool("poke"));
         Host.Run(10f);
         Assert.False(animator.GetBool("poke"));
-        Assert.Equal(State.Patrolling, enemy.state);
+        Assert.Equal((State.Patrolling, 2f), (enemy.state, agent.speed));
 
         enemy.HandleTreeFall(Vector3.zero);
         SafeZone.playerIsSafe = true;
         Host.Frame();
-        Assert.Equal(State.Patrolling, enemy.state);
+        Assert.Equal((State.Patrolling, 2f), (enemy.state, agent.speed));
     }
 
     [Fact]
