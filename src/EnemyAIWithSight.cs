@@ -171,7 +171,7 @@ public class EnemyAIWithSight : MonoBehaviour
     {
         yield return new WaitForSeconds(5f);
         agent.ResetPath();
-        StartCoroutine(Ponder());
+        lookAroundRoutine = StartCoroutine(Ponder());
     }
 
     IEnumerator Ponder()
@@ -358,10 +358,12 @@ public class EnemyAIWithSight : MonoBehaviour
             return;
         }
 
+        // Leaving LostSight cancels the wait or the look-around, whichever runs, and its pose.
         if (state == State.LostSight && lookAroundRoutine != null)
         {
             StopCoroutine(lookAroundRoutine);
             lookAroundRoutine = null;
+            animator.SetBool("lookAround", false);
         }
 
         // isStopped may only be set on an active agent that is on a NavMesh, and after a kill the

@@ -104,8 +104,15 @@ public class EnemyTests : SceneTest
         player.transform.position = new Vector3(100f, 0f, 0f);
         Host.Run(4.5f);
         Assert.False(animator.GetBool("lookAround"));
-        Host.Run(0.6f);
+        Host.Run(2f);
         Assert.True(animator.GetBool("lookAround") && enemy.GetComponent<NavMeshAgent>().isStopped);
+        player.transform.position = new Vector3(25f, 0f, 0f);
+        Host.Frame();
+        player.transform.position = new Vector3(100f, 0f, 0f);
+        Host.Run(4.5f);
+        Assert.Equal((State.LostSight, false), (enemy.state, animator.GetBool("lookAround")));
+        Host.Run(0.6f);
+        Assert.True(animator.GetBool("lookAround"));
         Host.Run(5f);
         Assert.Equal(State.Patrolling, enemy.state);
         Assert.False(animator.GetBool("lookAround"));
