@@ -371,9 +371,8 @@ public class PhysicsBasedMovement : MonoBehaviour
         targetDirection = new Vector3(targetDirection.x, 0, targetDirection.z);
         Vector3 finalMovement = targetDirection * speed * slopeSpeedMultiplier;
 
-        // Y is always zero here, so vertical speed is cleared every step while moving on the
-        // ground.
-        rb.velocity = new Vector3(finalMovement.x, finalMovement.y, finalMovement.z);
+        // Keeps y, as Idle does, so gravity still pulls the player down slopes and off edges.
+        rb.velocity = new Vector3(finalMovement.x, rb.velocity.y, finalMovement.z);
 
 
         // rotation

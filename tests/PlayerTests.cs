@@ -22,6 +22,9 @@ public class PlayerTests : SceneTest
         Assert.Equal(6f, rb.velocity.x, 3);
         Assert.True(Vector3.Angle(move.transform.forward, Vector3.right) < 1f);
         Assert.Equal(0f, move.transform.position.y, 3);
+        move.transform.position += Vector3.up * 0.1f;
+        Host.Run(0.2f);
+        Assert.Equal(0f, move.transform.position.y, 3);
 
         Host.HoldButton("Run", true);
         Host.Run(0.1f);
