@@ -110,8 +110,9 @@ public class PhysicsBasedMovement : MonoBehaviour
         {
             case MovementState.Jumping:
                 // Leaves Jumping at the apex, when vertical speed reaches zero; Falling only ends
-                // on ground.
-                if (rb.velocity.y <= 0)
+                // on ground. hasJumped stays set until the ground check of the next fixed step, the
+                // step that applies the impulse, so a frame before it does not read the old speed.
+                if (rb.velocity.y <= 0 && !hasJumped)
                 {
                     currentState = MovementState.Falling;
                 }

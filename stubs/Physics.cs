@@ -44,8 +44,11 @@ namespace UnityEngine
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MoveRotation(Quaternion rot) => rotation = rot;
 
+        // As in Unity, a force waits for the next physics step: velocity shows it only after that.
+        internal Vector3 pending;
+
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
-            velocity += mode == ForceMode.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
+            pending += mode == ForceMode.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
     }
 
     public struct Ray
@@ -143,7 +146,10 @@ namespace UnityEngine
             var floors = colliders.Where(c => !c.isTrigger && Body(c) == null).Select(c => c.Bounds()).ToList();
             foreach (Rigidbody rb in Object.Find<Rigidbody>())
             {
+                Vector3 pushed = rb.pending;
+                rb.pending = Vector3.zero;
                 if (rb.isKinematic || rb.constraints == RigidbodyConstraints.FreezeAll) continue;
+                rb.velocity += pushed;
                 if (rb.useGravity) rb.velocity.y -= 9.81f * dt;
                 Vector3 move = rb.velocity * dt;
                 Collider own = rb.GetComponent<Collider>();

@@ -73,13 +73,16 @@ public class PlayerTests : SceneTest
         float top = 0f;
         void Step()
         {
-            Host.Frame();
+            Host.Frame(0.01f);
             top = Mathf.Max(top, move.transform.position.y);
             if (seen.Count == 0 || seen[^1] != move.currentState) seen.Add(move.currentState);
         }
+        Host.Frame(0.01f);
         Host.PressKey(KeyCode.Space);
         Step();
-        Assert.Equal(6.5f, rb.velocity.y, 3);
+        Step();
+        Step();
+        Assert.Equal(6.5f - 9.81f * 0.02f, rb.velocity.y, 3);
         for (int i = 0; i < 200 && (rb.velocity.y >= 0f || move.transform.position.y > 0.4f); i++) Step();
         Host.PressKey(KeyCode.Space);
         for (int i = 0; i < 20; i++) Step();
