@@ -88,8 +88,8 @@ public class PhysicsBasedMovement : MonoBehaviour
 
     void Update()
     {
-        // While disabled, no input, state or animator parameter is updated.
-        if (!canMove)
+        // While disabled or dead, no input, state or animator parameter is updated.
+        if (!canMove || isDead)
         {
             return;
         }

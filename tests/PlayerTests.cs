@@ -142,7 +142,9 @@ public class PlayerTests : SceneTest
         move.Die();
         Assert.True(rb.isKinematic && animator.GetBool("die"));
         Assert.False(move.GetComponent<PlayerInput>().enabled);
+        Host.PressKey(KeyCode.C);
         Host.Run(6.9f);
+        Assert.False(move.IsCrouching);
         Assert.Equal("", SceneManager.GetActiveScene().name);
         Host.Run(0.2f);
         Assert.Equal("3KattUggla", SceneManager.GetActiveScene().name);
