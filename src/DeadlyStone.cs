@@ -14,6 +14,7 @@ public class DeadlyStone : MonoBehaviour
     public GlitchEffect glitchEffect;
 
     public PlayableDirector playerDirector;
+    private bool playerInTrigger;
 
     void OnTriggerEnter(Collider other)
     {
@@ -25,7 +26,22 @@ public class DeadlyStone : MonoBehaviour
     }
     void OnTriggerStay(Collider other)
     {
-        if (other.CompareTag("Player") && Input.GetKeyDown(KeyCode.E))
+        // A frame with no physics step sends no trigger message, so the key is read in Update.
+        if (other.CompareTag("Player"))
+        {
+            playerInTrigger = true;
+        }
+    }
+    void OnTriggerExit(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            playerInTrigger = false;
+        }
+    }
+    void Update()
+    {
+        if (playerInTrigger && Input.GetKeyDown(KeyCode.E))
         {
             playerDirector.Play();
         }

@@ -150,9 +150,9 @@ public class StoryTests : SceneTest
         Assert.Equal(PlayState.Playing, first.state);
 
         Box("Player", Vector3.zero, Vector3.one, tag: "Player").AddComponent<Rigidbody>().isKinematic = true;
-        Host.Frame();
+        Host.Run(0.04f);
         Host.PressKey(KeyCode.E);
-        Host.Frame();
+        Host.Frame(0.01f);
         Assert.Equal(PlayState.Playing, stone.playerDirector.state);
     }
 
