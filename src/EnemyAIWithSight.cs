@@ -391,9 +391,10 @@ public class EnemyAIWithSight : MonoBehaviour
     {
         float currentSpeed = agent.velocity.magnitude;
         // Example: moving at 2 with a chase speed of 4 plays animations at 0.5. The 0.1 floor
-        // keeps a standing enemy from freezing all clips.
+        // keeps a standing enemy from freezing all clips; the 1 ceiling keeps the chase speed,
+        // still held right after the cut to patrolSpeed, from doubling them for good.
         float animSpeedMultiplier = currentSpeed / agent.speed;
-        animator.speed = Mathf.Max(0.1f, animSpeedMultiplier);
+        animator.speed = Mathf.Clamp(animSpeedMultiplier, 0.1f, 1f);
     }
 
     bool CanSeePlayer()

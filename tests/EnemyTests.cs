@@ -94,10 +94,10 @@ public class EnemyTests : SceneTest
         GameObject player = Target(15f, 0f);
         EnemyAIWithSight enemy = Enemy(0f, 0f, player);
         var animator = enemy.GetComponent<Animator>();
-        Host.Frame();
+        Host.Run(0.04f);
         player.transform.position = new Vector3(100f, 0f, 0f);
         Host.Run(1f);
-        Assert.Equal(State.LostSight, enemy.state);
+        Assert.Equal((State.LostSight, 1f), (enemy.state, animator.speed));
         enemy.transform.position = Vector3.zero;
         player.transform.position = new Vector3(15f, 0f, 0f);
         Host.Frame();
