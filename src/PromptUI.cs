@@ -17,6 +17,10 @@ public class PromptUI : MonoBehaviour
     private bool wasInZonePushable;
     private bool wasInZoneInteractable;
 
+    // The running fade of each image, stopped when the next one starts so two never overlap.
+    private Coroutine pushableFade;
+    private Coroutine interactableFade;
+
     private void Start()
     {
         if (text != null)
@@ -30,23 +34,27 @@ public class PromptUI : MonoBehaviour
         // Fades start only on zone edges, not every frame; fade-in takes 0.5 s, fade-out 1.5 s.
         if (inZonePushable && !wasInZonePushable)
         {
-            StartCoroutine(FadeInUI(image));
+            if (pushableFade != null) StopCoroutine(pushableFade);
+            pushableFade = StartCoroutine(FadeInUI(image));
             wasInZonePushable = true;
         }
         else if (!inZonePushable && wasInZonePushable)
         {
-            StartCoroutine(FadeOutUI(image));
+            if (pushableFade != null) StopCoroutine(pushableFade);
+            pushableFade = StartCoroutine(FadeOutUI(image));
             wasInZonePushable = false;
         }
 
         if (inZoneInteract && !wasInZoneInteractable && image2 != null)
         {
-            StartCoroutine(FadeInUI(image2));
+            if (interactableFade != null) StopCoroutine(interactableFade);
+            interactableFade = StartCoroutine(FadeInUI(image2));
             wasInZoneInteractable = true;
         }
         else if (!inZoneInteract && wasInZoneInteractable && image2 != null)
         {
-            StartCoroutine(FadeOutUI(image2));
+            if (interactableFade != null) StopCoroutine(interactableFade);
+            interactableFade = StartCoroutine(FadeOutUI(image2));
             wasInZoneInteractable = false;
         }
     }

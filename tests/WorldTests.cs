@@ -142,10 +142,12 @@ public class WorldTests : SceneTest
         Host.Run(0.76f);
         Assert.InRange(group.alpha, 0.4f, 0.6f);
         Assert.True(prompt.text.gameObject.activeSelf);
+        player.transform.position = new Vector3(10f, 0f, 0f);
         Host.Run(0.8f);
-        Assert.Equal(0f, group.alpha);
+        Assert.Equal(1f, group.alpha);
         player.transform.position = Vector3.zero;
-        Host.Frame();
+        Host.Run(1.6f);
+        Assert.Equal(0f, group.alpha);
         Assert.False(prompt.text.gameObject.activeSelf);
 
         prompt.image = null;
