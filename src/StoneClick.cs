@@ -16,6 +16,9 @@ public class StoneClick : MonoBehaviour
     private ParticleSystem dustCloudSlow;
     public float dustDelay = 0.3f;
 
+    private Coroutine fadeRoutine;
+    private float fadeStartVolume;
+
     public void Start()
     {
         audioSource = GetComponent<AudioSource>();
@@ -101,7 +104,7 @@ public class StoneClick : MonoBehaviour
 
     private IEnumerator FadeOutAudio(AudioSource audioSource, float duration)
     {
-        float startVolume = audioSource.volume;
+        float startVolume = fadeStartVolume = audioSource.volume;
         // Volume drops linearly and reaches zero after duration seconds, and the start level is
         // restored afterwards so the next Play is not silent.
         while (audioSource.volume > 0)
@@ -120,8 +123,19 @@ public class StoneClick : MonoBehaviour
     private IEnumerator PlaySoundWithDelay(float delay)
     {
         yield return new WaitForSeconds(delay);
+        StopFade();
         audioSource.Play();
         yield return new WaitForSeconds(0.5f);
-        StartCoroutine(FadeOutAudio(audioSource, 1f)); // Fadear ut ljudet under 1 sekund
+        StopFade();
+        fadeRoutine = StartCoroutine(FadeOutAudio(audioSource, 1f)); // Fadear ut ljudet under 1 sekund
+    }
+
+    // A fade still running from an earlier click is stopped and its start volume restored, so
+    // a new sound is neither cut off by it nor faded from a lower level.
+    private void StopFade()
+    {
+        if (fadeRoutine == null) return;
+        StopCoroutine(fadeRoutine);
+        audioSource.volume = fadeStartVolume;
     }
 }

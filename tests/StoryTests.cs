@@ -67,7 +67,7 @@ public class StoryTests : SceneTest
         stones[0].SendMessage("OnMouseDown");
         stones[2].SendMessage("OnMouseDown");
         Host.Run(1.5f);
-        Assert.True(sound.volume < 1f);
+        Assert.True(sound.isPlaying && sound.volume < 1f);
         Assert.False(puzzle.puzzleSolved);
         Assert.True(barrier.activeSelf);
 
