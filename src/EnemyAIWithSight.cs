@@ -163,6 +163,10 @@ public class EnemyAIWithSight : MonoBehaviour
 
     public void ReturnToPatrolAfterCutscene()
     {
+        // After a kill the agent is off and Update idle; both come back, at patrol speed.
+        playerKilled = false;
+        agent.enabled = true;
+        agent.speed = patrolSpeed;
         animator.SetBool("lookAround", false);
         SwitchState(State.Patrolling);
     }

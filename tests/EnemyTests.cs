@@ -86,6 +86,10 @@ public class EnemyTests : SceneTest
         Host.Run(2f);
         Assert.False(tree.hasFallen);
         Assert.Equal(RigidbodyConstraints.FreezeRotation, player.GetComponent<Rigidbody>().constraints);
+        player.transform.position = new Vector3(0f, 0f, 50f);
+        enemy.ReturnToPatrolAfterCutscene();
+        Host.Frame();
+        Assert.Equal(2f, enemy.GetComponent<NavMeshAgent>().velocity.magnitude, 3);
     }
 
     [Fact]
