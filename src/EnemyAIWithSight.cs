@@ -500,8 +500,9 @@ public class EnemyAIWithSight : MonoBehaviour
         {
             // The body turns by the gap between the eyes' facing and the movement direction, so
             // this holds whatever the model's forward axis is. At rotationSpeed 10 and 60 fps
-            // about a sixth of the gap closes per frame.
-            Quaternion currentEyeRotation = Quaternion.LookRotation(eyes.forward);
+            // about a sixth of the gap closes per frame. Without eyes, transform.right, the axis
+            // sight uses, stands for their facing.
+            Quaternion currentEyeRotation = Quaternion.LookRotation(eyes != null ? eyes.forward : transform.right);
             Quaternion desiredLookDirection = Quaternion.LookRotation(moveDirection);
             Quaternion orientationCorrection = Quaternion.Inverse(currentEyeRotation) * desiredLookDirection;
 
