@@ -361,7 +361,6 @@ public class PhysicsBasedMovement : MonoBehaviour
 
     void Move(float speed)
     {
-        float slopeSpeedMultiplier = 1f;
         // Get ground normal
         Vector3 surfaceNormal = GetSurfaceNormal();
         // Projecting onto the slope and then dropping y shortens the vector: on a 30° climb, 6
@@ -370,7 +369,7 @@ public class PhysicsBasedMovement : MonoBehaviour
 
         // no vertical movement
         targetDirection = new Vector3(targetDirection.x, 0, targetDirection.z);
-        Vector3 finalMovement = targetDirection * speed * slopeSpeedMultiplier;
+        Vector3 finalMovement = targetDirection * speed;
 
         // Keeps y, as Idle does, so gravity still pulls the player down slopes and off edges.
         rb.velocity = new Vector3(finalMovement.x, rb.velocity.y, finalMovement.z);
@@ -425,17 +424,15 @@ public class PhysicsBasedMovement : MonoBehaviour
 
     void UpdateGroundCheck()
     {
-        float checkDistance = groundCheckDistance;
-
         // Check for ground using a sphere cast
         if (Physics.SphereCast(
             groundCheck.position,
             0.2f,
             Vector3.down,
             out RaycastHit hit,
-            checkDistance + 0.1f))
+            groundCheckDistance + 0.1f))
         {
-            if (hit.distance <= checkDistance)
+            if (hit.distance <= groundCheckDistance)
             {
                 isGrounded = true;
                 coyoteTimer = coyoteTime;
