@@ -106,7 +106,6 @@ public class FallingTree : MonoBehaviour
         hasFallen = true;
         float fallAngle = 70f;
         float fallenAngle = 0f;
-        float speed = fallSpeed;
 
         Vector3 pivotPoint = transform.position;
         // fallDirection needs a horizontal part. A vertical or zero vector gives a zero axis.
@@ -120,7 +119,7 @@ public class FallingTree : MonoBehaviour
         {
             // Clamped so the total stops exactly at 70 degrees. At 30 deg/s and 60 fps each frame
             // adds 0.5, about 140 frames.
-            float delta = Mathf.Min(speed * Time.deltaTime, fallAngle - fallenAngle);
+            float delta = Mathf.Min(fallSpeed * Time.deltaTime, fallAngle - fallenAngle);
             transform.RotateAround(pivotPoint, fallAxis, delta);
             fallenAngle += delta;
             yield return null;
